@@ -161,7 +161,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         private void WindowLoaded(object sender, RoutedEventArgs e)
         {
             LoadWasapiDevicesCombo();
-            waveIn = new NAudio.CoreAudioApi.WasapiCapture(33);
+            waveIn = new NAudio.CoreAudioApi.WasapiCapture(NAudio.CoreAudioApi.WasapiCapture.GetDefaultCaptureDevice(), false, 33);
             Channels = waveIn.WaveFormat.Channels;
             BitsPerSample = waveIn.WaveFormat.BitsPerSample;
             // Must be set before StartRecording, because the DataAvailable handler divides by it.
