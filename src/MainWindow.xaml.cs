@@ -58,6 +58,11 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         private float lastLevel = 0;
 
         /// <summary>
+        /// Guards channelData, which the capture thread fills and the UI thread reads
+        /// </summary>
+        private readonly object channelLock = new object();
+
+        /// <summary>
         /// Recording interface implemeting IWaveIn
         /// </summary>
         private IWaveIn waveIn;
@@ -104,29 +109,32 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         {
             if (e.BytesRecorded > 0)
             {
-                // Save all the data into the channeldata array
-                channelData = new Complex[e.BytesRecorded / BytesPerFrame];
-                for (int i = 0; i < e.BytesRecorded; i += BytesPerFrame)
+                lock (channelLock)
                 {
-                    float data;
-
-                    switch (BitsPerSample)
+                    // Save all the data into the channeldata array
+                    channelData = new Complex[e.BytesRecorded / BytesPerFrame];
+                    for (int i = 0; i < e.BytesRecorded; i += BytesPerFrame)
                     {
-                        case 32:
-                            // Reads only the first channel of each frame; other channels are
-                            // skipped by the BytesPerFrame step.
-                            data = BitConverter.ToSingle(e.Buffer, i);
-                            break;
-                        default:
-                            // Thrown from the capture callback for any format other than 32 bits
-                            // per sample.
-                            throw new ArgumentException("Unsupported BitsPerSample");
-                    }
+                        float data;
 
-                    channelData[(i / BytesPerFrame)].X = data;
-                    channelData[(i / BytesPerFrame)].Y = 0;
+                        switch (BitsPerSample)
+                        {
+                            case 32:
+                                // Reads only the first channel of each frame; other channels are
+                                // skipped by the BytesPerFrame step.
+                                data = BitConverter.ToSingle(e.Buffer, i);
+                                break;
+                            default:
+                                // Thrown from the capture callback for any format other than 32 bits
+                                // per sample.
+                                throw new ArgumentException("Unsupported BitsPerSample");
+                        }
+
+                        channelData[(i / BytesPerFrame)].X = data;
+                        channelData[(i / BytesPerFrame)].Y = 0;
+                    }
+                    GetFFTResults();
                 }
-                GetFFTResults();
             }
         }
 
@@ -228,8 +236,9 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         /// <param name="e">event arguments</param>
         private void WindowClosing(object sender, CancelEventArgs e)
         {
-            // Stop audio recording
+            // Stop audio recording and release the capture device
             waveIn.StopRecording();
+            waveIn.Dispose();
             
             if (null != this.sensor)
             {
@@ -274,15 +283,18 @@ namespace Microsoft.Samples.Kinect.DepthBasics
 
                     // Zero until the first audio buffer has gone through the FFT, which keeps
                     // channelData from being read while still null.
-                    if(binaryExponentitation > 0)
-                    { 
-                        // Compare the first beat of the current discrete fourier transformation with the previous. 
-                        // This should measure the increase in power of the low frequency beats in discrete audio samples. 
-                        currentBass = channelData[1].X;
-                        delta = currentBass - lastLevel;
-                        // Holds the largest rise in bass seen since start; it is never reset.
-                        maxDev = Math.Max(maxDev, delta);
-                        lastLevel = currentBass;
+                    lock (channelLock)
+                    {
+                        if(binaryExponentitation > 0)
+                        { 
+                            // Compare the first beat of the current discrete fourier transformation with the previous. 
+                            // This should measure the increase in power of the low frequency beats in discrete audio samples. 
+                            currentBass = channelData[1].X;
+                            delta = currentBass - lastLevel;
+                            // Holds the largest rise in bass seen since start; it is never reset.
+                            maxDev = Math.Max(maxDev, delta);
+                            lastLevel = currentBass;
+                        }
                     }
 
                     // Convert the depth to RGB and make an edge detection effect
@@ -296,7 +308,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
                             int pixelIndex = x + (y * depthFrame.Width);
                             Int16 depth = depthPixels[pixelIndex].Depth;
                             const byte intensity = 1;
-                            byte p = (byte)((depth < minDepth || depth > maxDepth) ? 0 : depth);
+                            int p = (depth < minDepth || depth > maxDepth) ? 0 : depth;
 
                             //Edge detection, a bit dirty due to mixing frames, but works well
                             if (p > 0)
