@@ -70,7 +70,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         /// <summary>
         /// Create FFT. Calculate the number of bits necessary to represent the sample count
         /// </summary>
-        private int binaryExponentitation;
+        private int binaryExponent;
 
         int Channels;
         int BitsPerSample;
@@ -145,9 +145,9 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         {
             // This gets the 'binaryExponent' from total channeldata length which is used in the Fast Fourier Transform of the results
             // This now calculates the absolute values for the complex numbers given to it from the fft
-            binaryExponentitation = (int)Math.Log(channelData.Length, 2);
+            binaryExponent = (int)Math.Log(channelData.Length, 2);
 
-            NAudio.Dsp.FastFourierTransform.FFT(true, binaryExponentitation, channelData);
+            NAudio.Dsp.FastFourierTransform.FFT(true, binaryExponent, channelData);
 
             for (int i = 0; i < channelData.Length / 2; ++i)
             {
@@ -285,7 +285,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
                     // channelData from being read while still null.
                     lock (channelLock)
                     {
-                        if(binaryExponentitation > 0)
+                        if(binaryExponent > 0)
                         { 
                             // Compare the first beat of the current discrete fourier transformation with the previous. 
                             // This should measure the increase in power of the low frequency beats in discrete audio samples. 
