@@ -87,7 +87,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         /// <summary>
         /// We need to find the audio input devices
         /// </summary>
-        private void LoadWasapiDevicesCombo()
+        private void ListWasapiDevices()
         {
             var enumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             var devices = enumerator.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Capture, NAudio.CoreAudioApi.DeviceState.Active);
@@ -168,7 +168,7 @@ namespace Microsoft.Samples.Kinect.DepthBasics
         /// <param name="e">event arguments.</param>
         private void WindowLoaded(object sender, RoutedEventArgs e)
         {
-            LoadWasapiDevicesCombo();
+            ListWasapiDevices();
             waveIn = new NAudio.CoreAudioApi.WasapiCapture(NAudio.CoreAudioApi.WasapiCapture.GetDefaultCaptureDevice(), false, 33);
             Channels = waveIn.WaveFormat.Channels;
             BitsPerSample = waveIn.WaveFormat.BitsPerSample;
