@@ -312,16 +312,16 @@ namespace Microsoft.Samples.Kinect.DepthBasics
 
                             //Edge detection, a bit dirty due to mixing frames, but works well
                             if (p > 0)
-                                p = (byte)((depthPixelsFirst[pixelIndex].Depth - depth) > 10 ? (intensity)*255 : 0);
+                                p = (depthPixelsFirst[pixelIndex].Depth - depth) > 10 ? intensity * 255 : 0;
 
                             // Write out blue byte
-                            this.colorPixels[colorPixelIndex++] = (byte)0;
+                            this.colorPixels[colorPixelIndex++] = 0;
 
                             // Write out green byte
-                            this.colorPixels[colorPixelIndex++] = (byte)0;
+                            this.colorPixels[colorPixelIndex++] = 0;
 
                             // Write out red byte                        
-                            this.colorPixels[colorPixelIndex++] = (byte)0;
+                            this.colorPixels[colorPixelIndex++] = 0;
 
                             // Write out alpha byte
                             this.colorPixels[colorPixelIndex++] = (byte)(255 - p);
